@@ -33,8 +33,7 @@ namespace Subassembly
             string proxyDllTempleatePath = System.IO.Path.Combine(appFolder, "ProxyDllTemplate.tpl");
 
             // A rebuild happens only when the library is missing or older than the template. When
-            // the library exists but the template is missing, the constructor returns before
-            // loading, so every member stays null.
+            // the library exists but the template is missing, the existing library is loaded.
             bool needReCompileSourceCode = false;
             
             //If proxy dll file does not exist, recompile
@@ -49,8 +48,6 @@ namespace Subassembly
                 //If proxy dll file is older than the proxy dll template file, recompile
                 if (proxyDllLastWriteTime < proxyDllTemplateLastWriteTime) needReCompileSourceCode = true;
             }
-            //If the template file can not be found, stop without loading the proxy
-            else return;
             
             //Re-compile proxy code
             if (needReCompileSourceCode)

@@ -64,5 +64,17 @@ namespace Tests
             Assert.Equal(ExpectedLines, run.Lines);
             Assert.True(File.Exists(ProxyDllPath));
         }
+
+        [Fact]
+        public void BuiltProxyIsLoadedWhenTemplateIsGone()
+        {
+            RunExample();
+            File.Delete(TemplatePath);
+
+            var run = RunExample();
+
+            Assert.True(run.ExitCode == 0, run.Error);
+            Assert.Equal(ExpectedLines, run.Lines);
+        }
     }
 }
