@@ -76,5 +76,56 @@ namespace Tests
             Assert.True(run.ExitCode == 0, run.Error);
             Assert.Equal(ExpectedLines, run.Lines);
         }
+
+        private void ChangeTemplate(string oldText, string newText)
+        {
+            File.WriteAllText(TemplatePath, File.ReadAllText(TemplatePath).Replace(oldText, newText));
+        }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void ProxyIsRebuiltOnlyWhenOlderThanTemplate(bool proxyIsOlder)
+        {
+            RunExample();
+            ChangeTemplate("Console.WriteLine(\"", "Console.WriteLine(\"new ");
+            DateTime templateTime = new DateTime(2026, 1, 1);
+            File.SetLastWriteTime(TemplatePath, templateTime);
+            File.SetLastWriteTime(ProxyDllPath, templateTime.AddDays(proxyIsOlder ? -1 : 1));
+
+            var run = RunExample();
+
+            Assert.True(run.ExitCode == 0, run.Error);
+            Assert.Equal(ExpectedLines.Select(line => (proxyIsOlder ? "new " : "") + line), run.Lines);
+        }
+
+        [Fact]
+        public void TemplateThatDoesNotCompileFailsStartAndLeavesNoProxy()
+        {
+            RunExample();
+            File.WriteAllText(TemplatePath, "not C#");
+            File.SetLastWriteTime(ProxyDllPath, File.GetLastWriteTime(TemplatePath).AddDays(-1));
+
+            var run = RunExample();
+
+            Assert.NotEqual(0, run.ExitCode);
+            Assert.Contains("System.TypeInitializationException: ", run.Error);
+            Assert.Contains("---> System.ApplicationException: Failed to compile assembly from source!", run.Error);
+            Assert.False(File.Exists(ProxyDllPath));
+        }
+
+        [Fact]
+        public void ProxyWithoutExpectedTypeFailsAtFirstCall()
+        {
+            ChangeTemplate("namespace Autodesk.SubassemblyComposer.CivilRuntime", "namespace Other");
+
+            var run = RunExample();
+
+            Assert.NotEqual(0, run.ExitCode);
+            Assert.Empty(run.Lines);
+            Assert.DoesNotContain("TypeInitializationException", run.Error);
+            Assert.Contains("System.NullReferenceException", run.Error);
+            Assert.Contains("RStO12_Tafel_2_Zeile_3_1_V2020.GetLogicalNames", run.Error);
+        }
     }
 }
