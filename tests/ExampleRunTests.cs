@@ -40,9 +40,9 @@ namespace Tests
 
         private (int ExitCode, string[] Lines, string Error) RunExample()
         {
-            ProcessStartInfo startInfo = new ProcessStartInfo("mono", "Example.exe")
+            // Started from another working folder: the plug-in and the template are found beside the executable.
+            ProcessStartInfo startInfo = new ProcessStartInfo("mono", Path.Combine(_folder, "Example.exe"))
             {
-                WorkingDirectory = _folder,
                 RedirectStandardOutput = true,
                 RedirectStandardError = true,
             };
