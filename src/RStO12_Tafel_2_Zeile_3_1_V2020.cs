@@ -76,8 +76,8 @@ namespace Subassembly
         
         private static void InitializeMethods(string dllFile)
         {
-            // Failures are caught here. If GetType fails, all members stay null. If only
-            // CreateInstance fails, the method handles are set but the instance stays null.
+            // Failures are passed on with their cause, so they escape the static constructor like a
+            // failed compile, instead of leaving null members behind.
             try
             {
                 //Dynamiclly load and create instance
@@ -98,6 +98,7 @@ namespace Subassembly
             {
                 //You can place a break point here to check the exception.
                 //Typically, you can fix the exception by restarting API application to reload the all dll files (delete previous dll)
+                throw new System.ApplicationException("Failed to load the proxy from " + dllFile + "!", ex);
             }
         }
         
@@ -121,7 +122,8 @@ namespace Subassembly
                      // An exception thrown here escapes the static constructor, so every later
                      // access to this type throws TypeInitializationException for the rest of the
                      // process.
-                     throw new System.ApplicationException("Failed to compile assembly from source!" + result.Errors.ToString());
+                     throw new System.ApplicationException("Failed to compile assembly from source!" + System.Environment.NewLine
+                         + string.Join(System.Environment.NewLine, System.Linq.Enumerable.Cast<System.CodeDom.Compiler.CompilerError>(result.Errors)));
                 }
             }
         }
@@ -129,8 +131,8 @@ namespace Subassembly
         //********************************************************************************Interface methods********************************************************************************
         public void Draw()
         {
-            // Arguments are null, so the proxied methods must take no parameters. This needs
-            // successful loading; otherwise the method field is null and the call throws.
+            // Arguments are null, so the proxied methods must take no parameters. A failed load
+            // has already thrown from the static constructor before this call is reached.
             _DrawMethod.Invoke(_subassemblyProxy, null);
         }
         

@@ -115,7 +115,7 @@ namespace Tests
         }
 
         [Fact]
-        public void ProxyWithoutExpectedTypeFailsAtFirstCall()
+        public void ProxyWithoutExpectedTypeFailsStartWithItsCause()
         {
             ChangeTemplate("namespace Autodesk.SubassemblyComposer.CivilRuntime", "namespace Other");
 
@@ -123,9 +123,10 @@ namespace Tests
 
             Assert.NotEqual(0, run.ExitCode);
             Assert.Empty(run.Lines);
-            Assert.DoesNotContain("TypeInitializationException", run.Error);
-            Assert.Contains("System.NullReferenceException", run.Error);
-            Assert.Contains("RStO12_Tafel_2_Zeile_3_1_V2020.GetLogicalNames", run.Error);
+            Assert.Contains("System.TypeInitializationException: ", run.Error);
+            Assert.Contains("---> System.ApplicationException: Failed to load the proxy from " + ProxyDllPath + "!", run.Error);
+            Assert.Contains("---> System.TypeLoadException", run.Error);
+            Assert.DoesNotContain("System.NullReferenceException", run.Error);
         }
     }
 }
