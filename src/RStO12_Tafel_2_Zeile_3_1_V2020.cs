@@ -59,11 +59,7 @@ namespace Subassembly
                 sourceCodes = sourceCodes.Replace("%XamlFileName_Proxy%", "6535aeba01d84cf58c05233a022650b3");
                 sourceCodes = sourceCodes.Replace("%Version_Proxy%", "13.0.613.0");
 
-                string assemblyWindowsForms = "System.Windows.Forms.dll";
-                string assemblyCSharp = "Microsoft.CSharp.dll";
-                string assemblySystem = "System.dll";
-
-                string[] assembliesReferenced = { assemblyWindowsForms, assemblyCSharp, assemblySystem };
+                string[] assembliesReferenced = { "System.Windows.Forms.dll", "Microsoft.CSharp.dll", "System.dll" };
                 // The old library is deleted before compiling. If compiling then fails, no
                 // outdated file is left behind, and the next process start sees it missing and
                 // tries again.
